@@ -9,7 +9,7 @@ using System.Diagnostics;
 
 namespace WindowsFormsApp1
 {
-    class softBack
+    public class softBack
     {
         /// <summary>
         /// 智能延时
