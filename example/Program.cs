@@ -16,8 +16,9 @@ class Program
         Console.WriteLine("userReg: " + softBack.userReg(a[1] + "-" + a[2]));
         string load = softBack.getLoad(a[1] + "-" + a[2]);
         Console.WriteLine("getLoad: " + load);
-        softBack.userId = load.Split('-')[0];
-        softBack.jiFen = load.Split('-')[2];
+        string[] user = load.Split('-');
+        softBack.userId = user[0];
+        softBack.jiFen = user[2];
         Console.WriteLine("upDateJiFen: " + softBack.upDateJiFen(softBack.userId + "-" + softBack.jiFen));
         Console.WriteLine("userCz: " + softBack.userCz(softBack.userId + "-10"));
         Console.WriteLine("searchCzFlag: " + softBack.searchCzFlag() + ", jiFen " + softBack.jiFen);
