@@ -17,6 +17,7 @@ class Program
         string load = softBack.getLoad(a[1] + "-" + a[2]);
         Console.WriteLine("getLoad: " + load);
         string[] user = load.Split('-');
+        if (user.Length < 4) return;
         softBack.userId = user[0];
         softBack.jiFen = user[2];
         Console.WriteLine("upDateJiFen: " + softBack.upDateJiFen(softBack.userId + "-" + softBack.jiFen));

@@ -22,7 +22,7 @@ namespace WindowsFormsApp1
                 Application.DoEvents();
             }
         }
-        static public string genUrl = "http://service.example";
+        static public string genUrl = "https://service.example";
 
         static public int[] f1pos = new int[2];
         static public string userId = "0";
@@ -61,20 +61,24 @@ namespace WindowsFormsApp1
         static public string postStr2 = "&__VIEWSTATE=%2FwEPDwUIMzIwMjkwNTJkZBunhvTe1dBkQym03W%2F27rpwP0xp9TMbjSqM9qyRW7LD&__VIEWSTATEGENERATOR=B6E7D48B&__EVENTVALIDATION=%2FwEdAA2kCLafYVEzLamfTysnwOJ8uqPfnWPjLhGGtOfEKkH%2FVYu5CyZ6QfAf1Ne7p1jVn6HuG%2FvoEfy%2B7uIzi2Rvx6fV5bDqD1t67%2FYn%2FStpk4YjYREghZBVv0boc2NaC2%2FzVFTN%2BDvxnwFeFeJ9MIBWR693Hadc%2Fp2FmfqYq2ZMY0d3cz9YyyR4qjX0bKJ2X6bXV1NrF7gV%2BisKZD%2BYuU%2FzxdxzLYs0kNxQz8%2BI4QZL2jaBNY1AodCUr7891sIvnWuWSKFxHgg4R4S10gWK3akGiboUmg9PFdKvY%2FhvIEChQh8%2BTtu2M0Aho%2FIf0xzP9Jb8XK8%3D&__ASYNCPOST=true&Button6=Button";
         static public void saveImg(string u, string n)
         {
+            byte[] data = PostUrl(u);
+            if (data == null) throw new WebException("下载失败：" + u);
             BinaryWriter n1 = new BinaryWriter(new FileStream(Application.StartupPath + "\\img\\" + n, FileMode.Create));
-            n1.Write(PostUrl(u));
+            n1.Write(data);
             n1.Close();
         }
         static private byte[] PostUrl(string url)
         {
-            var client = new HttpClient();
-            var response = client.GetAsync(url).Result;
-            if (response.IsSuccessStatusCode)
+            using (var client = new HttpClient())
+            using (var response = client.GetAsync(url).Result)
             {
-                var dynamic = response.Content.ReadAsByteArrayAsync();
-                return dynamic.Result;
+                if (response.IsSuccessStatusCode)
+                {
+                    var dynamic = response.Content.ReadAsByteArrayAsync();
+                    return dynamic.Result;
+                }
+                else return null;
             }
-            else return null;
         }
         /// <summary>
         /// 保存用户充值记录
@@ -124,6 +128,7 @@ namespace WindowsFormsApp1
         {
             string _postStr = postStr1 + bId + "-searchSoftUpdate" + postStr2;
             string[] nums = strMach(_postStr).Split('-');
+            if (nums.Length < 4) return false;
             jiFenXz = nums[3];
             if (nums[0] == "True")
             {

@@ -62,6 +62,9 @@ public class SoftBackTests
         web.softUpdate = "False-False-none-45";
         Assert.False(softBack.isUpDate());
         Assert.Equal("45", softBack.jiFenXz);
+        web.softUpdate = "no";
+        Assert.False(softBack.isUpDate());
+        Assert.Equal("45", softBack.jiFenXz);
 
         web.softUpdate = "False-True-ftp://none-30";
         bool shown = false;
