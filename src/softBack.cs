@@ -74,8 +74,7 @@ namespace WindowsFormsApp1
             {
                 if (response.IsSuccessStatusCode)
                 {
-                    var dynamic = response.Content.ReadAsByteArrayAsync();
-                    return dynamic.Result;
+                    return response.Content.ReadAsByteArrayAsync().Result;
                 }
                 else return null;
             }
