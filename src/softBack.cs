@@ -117,9 +117,8 @@ namespace WindowsFormsApp1
         static public string getLoad(string _txt)
         {
             string txt = softId + "-" + _txt;
-            string num = "";
             string _postStr = postStr1 + txt + "-userLoad" + postStr2;
-            num = strMach(_postStr);
+            string num = strMach(_postStr);
 
             return num;
         }
@@ -158,11 +157,9 @@ namespace WindowsFormsApp1
         }
         static private string strMach(string _postStr)
         {
-            string re = "error";
-            string log = "";
-            log = getPost(genUrl + "/WebForm1.aspx", _postStr);
+            string log = getPost(genUrl + "/WebForm1.aspx", _postStr);
             Match match = Regex.Match(log, "text\" value=\"(.*?)\" id");
-            re = match.Groups[1].Value;
+            string re = match.Groups[1].Value;
 
             return re;
         }
