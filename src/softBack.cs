@@ -59,13 +59,13 @@ namespace WindowsFormsApp1
 
         static public string postStr1 = "ScriptManager1=UpdatePanel6%7CButton6&__EVENTTARGET=&__EVENTARGUMENT=&TextBox3=&TextBox1=&TextBox2=&TextBox4=&TextBox5=&TextBox6=";
         static public string postStr2 = "&__VIEWSTATE=%2FwEPDwUIMzIwMjkwNTJkZBunhvTe1dBkQym03W%2F27rpwP0xp9TMbjSqM9qyRW7LD&__VIEWSTATEGENERATOR=B6E7D48B&__EVENTVALIDATION=%2FwEdAA2kCLafYVEzLamfTysnwOJ8uqPfnWPjLhGGtOfEKkH%2FVYu5CyZ6QfAf1Ne7p1jVn6HuG%2FvoEfy%2B7uIzi2Rvx6fV5bDqD1t67%2FYn%2FStpk4YjYREghZBVv0boc2NaC2%2FzVFTN%2BDvxnwFeFeJ9MIBWR693Hadc%2Fp2FmfqYq2ZMY0d3cz9YyyR4qjX0bKJ2X6bXV1NrF7gV%2BisKZD%2BYuU%2FzxdxzLYs0kNxQz8%2BI4QZL2jaBNY1AodCUr7891sIvnWuWSKFxHgg4R4S10gWK3akGiboUmg9PFdKvY%2FhvIEChQh8%2BTtu2M0Aho%2FIf0xzP9Jb8XK8%3D&__ASYNCPOST=true&Button6=Button";
-        static public void saveImg(string u, string n)
+        static public void saveImg(string url, string name)
         {
-            byte[] data = downloadData(u);
-            if (data == null) throw new WebException("下载失败：" + u);
-            BinaryWriter n1 = new BinaryWriter(new FileStream(Application.StartupPath + "\\img\\" + n, FileMode.Create));
-            n1.Write(data);
-            n1.Close();
+            byte[] data = downloadData(url);
+            if (data == null) throw new WebException("下载失败：" + url);
+            BinaryWriter writer = new BinaryWriter(new FileStream(Application.StartupPath + "\\img\\" + name, FileMode.Create));
+            writer.Write(data);
+            writer.Close();
         }
         static private byte[] downloadData(string url)
         {
